@@ -17,9 +17,14 @@ namespace Microsoft.Xbox.CommonSchema.Library.Definition
     public class SchemaDefinitions
     {
         /// <summary>
+        /// The default xml namespace of a schema definition document.
+        /// </summary>
+        public const string XmlNamespace = "http://schemas.microsoft.com/xbox/instrumentation/1";
+
+        /// <summary>
         /// The xml serializer for parsing the Xsd.
         /// </summary>
-        public static readonly XmlSerializer SchemaSerializer = new XmlSerializer(typeof(SchemaDefinitions), "http://schemas.microsoft.com/xbox/instrumentation/1");
+        public static readonly XmlSerializer SchemaSerializer = new XmlSerializer(typeof(SchemaDefinitions), XmlNamespace);
 
         /// <summary>
         /// Construct a SchemaDefinitions.
