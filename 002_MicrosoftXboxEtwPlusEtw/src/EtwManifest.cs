@@ -33,7 +33,7 @@ namespace Microsoft.Xbox.EtwPlus.Etw
         private EtxManifest myEtxManifest;
         private string schemaLocation = "http://schemas.microsoft.com/win/2004/08/events eventman.xsd";
 
-        public static Target PlatformTarget { get; set; }
+        public static Target PlatformTarget { get; set; } = new Target();
 
         public EtwManifest()
         {
@@ -490,7 +490,7 @@ EXTERN_C __declspec(selectany) const GUID {2}Provider = {0};
                     {
                         string numString = EtwKeyword.NameToValue<EtwKeyword>(keyword, etwProvider.Keywords);
                         ulong num;
-                        if (numString[0] != '0' || numString[1] != 'x' || !ulong.TryParse(numString.Substring(2), NumberStyles.HexNumber, null, out num))
+                        if (numString.Length < 2 || numString[0] != '0' || numString[1] != 'x' || !ulong.TryParse(numString.Substring(2), NumberStyles.HexNumber, null, out num))
                         {
                             throw new DataException("Keywords must be a valid hex numberic value");
                         }
