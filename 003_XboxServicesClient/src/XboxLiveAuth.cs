@@ -227,7 +227,7 @@ public static class XboxLiveAuth
     /// </summary>
     private static async Task<XasTokenResponse> SendTokenRequest(string uri, JsonObject obj, string authorization = null)
     {
-        HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, uri);
+        HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, XboxServiceClient.ServicesUri(new Uri(uri)));
         if (!string.IsNullOrEmpty(authorization))
         {
             request.Headers.TryAddWithoutValidation("Authorization", authorization);

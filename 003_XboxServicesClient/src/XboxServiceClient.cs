@@ -40,6 +40,16 @@ namespace XboxServicesClient
             _httpClient = new HttpClient();
         }
 
+        /// <summary>
+        /// When SERVICES_URL is set, a request keeps its path and query and goes to that URL's
+        /// scheme, host and port instead.
+        /// </summary>
+        internal static Uri ServicesUri(Uri uri)
+        {
+            string servicesUrl = Environment.GetEnvironmentVariable("SERVICES_URL");
+            return string.IsNullOrEmpty(servicesUrl) ? uri : new Uri(new Uri(servicesUrl), uri.PathAndQuery);
+        }
+
         internal async Task<T> SendAndDeserializeRequestAsync<T>(
             IXboxAccount acct, HttpRequestMessage msg, 
             JsonObject? obj = null, string contract = "2")
@@ -74,6 +84,7 @@ namespace XboxServicesClient
             }
 
             // Send request
+            msg.RequestUri = ServicesUri(msg.RequestUri);
             var response = await _httpClient.SendAsync(msg);
 
             // Handle Xbox Live error if any
