@@ -1,13 +1,12 @@
 using XboxServicesClient;
 using Xunit;
+using static Tests.ServicesFixture;
 
 namespace Tests;
 
 [Collection("services")]
 public class SignInTests
 {
-    private static string NewEmail(string name) => $"{name}{Guid.NewGuid():N}"[..20] + "@example.com";
-
     [Fact]
     public async Task SignsInThroughTheHintThenSilentlyFromTheCache()
     {

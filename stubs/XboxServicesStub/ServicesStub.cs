@@ -26,10 +26,13 @@ public static class ServicesStub
         var app = builder.Build();
 
         string[] sandboxes = (app.Configuration["sandboxes"] ?? "XDKS.1").Split(',', StringSplitOptions.TrimEntries);
+        string catalogFile = app.Configuration["catalog"] ?? Path.Combine(AppContext.BaseDirectory, "catalog.json");
+        List<JsonObject> catalog = JsonNode.Parse(File.ReadAllText(catalogFile))!.AsArray().Select(p => p!.AsObject()).ToList();
 
         var userTokens = new ConcurrentDictionary<string, string>();
         var authorizationTokens = new ConcurrentDictionary<string, string>();
         MapTokenServices(app, sandboxes, userTokens, authorizationTokens);
+        StoreServices.Map(app, catalog, authorizationTokens);
         return app;
     }
 
