@@ -5,20 +5,13 @@ using Microsoft.Xbox.CommonSchema.Library.Etw;
 using Microsoft.Xbox.CommonSchema.Library.Manifest;
 using Microsoft.Xbox.EtwPlus.Etw;
 using Xunit;
+using static Tests.SchemaXml;
 
 namespace Tests;
 
 /// <summary>One class, so that the tests that set EtwManifest.PlatformTarget never run at once.</summary>
 public class EtwManifestTests
 {
-    private static SchemaPart Schema(string part, string version, params string[] fields) => new SchemaPart
-    {
-        PartName = part,
-        Version = version,
-        Abbreviation = "SE",
-        Fields = new(fields.Select(f => new SchemaField { Name = f.Split(':')[0], FieldType = f.Split(':')[1] }).ToList()),
-    };
-
     private static EtxEvent Event(string name, string channel, SchemaPart partB, SchemaPart partC, string keywords = "Match") => new EtxEvent
     {
         Name = name,
@@ -58,7 +51,7 @@ public class EtwManifestTests
 
     private static string Generate(EtwManifest manifest, Action<EtwManifest, string> codeGen)
     {
-        string file = Path.Combine(SchemaXml.TempFolder(), "out.h");
+        string file = Path.Combine(TempFolder(), "out.h");
         codeGen(manifest, file);
         return File.ReadAllText(file);
     }
@@ -92,7 +85,7 @@ public class EtwManifestTests
         Assert.Equal("$(string.Game.level.Detail.message)", provider.Levels[0].MessageId);
         Assert.Contains(manifest.Localization.Resources[0].StringTable, s => s.Id == "Game.event.2.message" && s.Value == "Quit happened");
 
-        string file = Path.Combine(SchemaXml.TempFolder(), "game.man");
+        string file = Path.Combine(TempFolder(), "game.man");
         manifest.Serialize(file);
         using var stream = File.OpenRead(file);
         var back = (EtwManifest)new XmlSerializer(typeof(EtwManifest), "http://schemas.microsoft.com/win/2004/08/events").Deserialize(stream)!;

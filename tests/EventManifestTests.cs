@@ -3,19 +3,12 @@ using Microsoft.Xbox.CommonSchema.Library.Definition;
 using Microsoft.Xbox.CommonSchema.Library.Etw;
 using Microsoft.Xbox.CommonSchema.Library.Manifest;
 using Xunit;
+using static Tests.SchemaXml;
 
 namespace Tests;
 
 public class EventManifestTests
 {
-    private static SchemaPart Schema(string part, string version, params string[] fields) => new SchemaPart
-    {
-        PartName = part,
-        Version = version,
-        Abbreviation = part == "B" ? "SE" : null,
-        Fields = new(fields.Select(f => new SchemaField { Name = f.Split(':')[0], FieldType = f.Split(':')[1] }).ToList()),
-    };
-
     [Fact]
     public void ManifestRoundTripsAndValidates()
     {
@@ -31,7 +24,7 @@ public class EventManifestTests
             PartC = Schema("C", "3", "Data:Binary"),
         });
 
-        string file = Path.Combine(SchemaXml.TempFolder(), "game.etx");
+        string file = Path.Combine(TempFolder(), "game.etx");
         manifest.Serialize(file);
         Assert.Equal(manifest, EtxManifest.Deserialize(file));
         Assert.Empty(manifest.Validate());

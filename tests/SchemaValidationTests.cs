@@ -7,23 +7,18 @@ namespace Tests;
 
 public class SchemaValidationTests
 {
-    private static SchemaPart PartWith(string part, string abbreviation, params string[] fields) => new SchemaPart
-    {
-        PartName = part,
-        Abbreviation = abbreviation,
-        Fields = new(fields.Select(f => new SchemaField { Name = f.Split(':')[0], FieldType = f.Split(':')[1] }).ToList()),
-    };
-
     [Fact]
     public void PartValidateReportsFieldAndAbbreviationRules()
     {
-        Assert.False(PartWith("B", "SE", "A:Int32", "B:GUID").Validate().HasErrors);
+        Assert.False(Schema("B", "1", "A:Int32", "B:GUID").Validate().HasErrors);
 
-        Assert.Contains("Invalid field type Number for field A", PartWith("B", "SE", "A:Number").Validate().ErrorMessages);
-        Assert.Contains("Field type Int8 for field A must be compatible with WinRT types", PartWith("B", "SE", "A:Int8").Validate(true).ErrorMessages);
-        Assert.False(PartWith("B", "SE", "A:Int8").Validate(false).HasErrors);
-        Assert.Contains("Field Name 'A' is already defined in this schema", PartWith("B", "SE", "A:Int32", "A:UInt32").Validate().ErrorMessages);
-        Assert.Contains("Abbreviation must start be all uppercase", PartWith("B", "Se", "A:Int32").Validate().ErrorMessages);
+        Assert.Contains("Invalid field type Number for field A", Schema("B", "1", "A:Number").Validate().ErrorMessages);
+        Assert.Contains("Field type Int8 for field A must be compatible with WinRT types", Schema("B", "1", "A:Int8").Validate(true).ErrorMessages);
+        Assert.False(Schema("B", "1", "A:Int8").Validate(false).HasErrors);
+        Assert.Contains("Field Name 'A' is already defined in this schema", Schema("B", "1", "A:Int32", "A:UInt32").Validate().ErrorMessages);
+        SchemaPart lowerCase = Schema("B", "1", "A:Int32");
+        lowerCase.Abbreviation = "Se";
+        Assert.Contains("Abbreviation must start be all uppercase", lowerCase.Validate().ErrorMessages);
     }
 
     [Fact]

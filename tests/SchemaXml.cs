@@ -11,6 +11,15 @@ internal static class SchemaXml
         string.Concat(fields.Select(f => $"<Field Name=\"{f.Split(':')[0]}\" Type=\"{f.Split(':')[1]}\" />")) +
         "</Fields></SchemaPart>";
 
+    /// <summary>A schema part object; each field is "Name:Type".</summary>
+    public static SchemaPart Schema(string part, string version, params string[] fields) => new SchemaPart
+    {
+        PartName = part,
+        Version = version,
+        Abbreviation = "SE",
+        Fields = new(fields.Select(f => new SchemaField { Name = f.Split(':')[0], FieldType = f.Split(':')[1] }).ToList()),
+    };
+
     public static string Document(params string[] parts) =>
         $"<Instrumentation xmlns=\"{SchemaDefinitions.XmlNamespace}\">{string.Concat(parts)}</Instrumentation>";
 

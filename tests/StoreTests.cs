@@ -38,7 +38,7 @@ public class StoreTests
 
         var collections = await new CollectionsClient().QueryEntitlementsAsync(account, "GAME");
         Assert.Equal(
-            new[] { ("ADDON01", "Durable", 1u, (string?)null), ("ADDON02", "Consumable", 5u, "0010"), ("GAME", "Game", 1u, null) },
+            new[] { ("ADDON01", "Durable", 1u, (string)null), ("ADDON02", "Consumable", 5u, "0010"), ("GAME", "Game", 1u, null) },
             collections.entitlements.Select(e => (e.productId, e.productKind, e.quantity, e.skuId)).OrderBy(e => e.productId));
     }
 
