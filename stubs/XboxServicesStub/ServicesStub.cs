@@ -3,7 +3,8 @@
  * services, the catalog, collections and developer entitlement services. It is not those services:
  * it answers their paths on loopback (SERVICES_URL points 003 at it) and does their work on its own
  * data. The tokens it issues are new random strings that it remembers with their account; the
- * account comes from the sign-in stand-in's access token ("<random>.<account>").
+ * account comes from the sign-in stand-in's access token ("<random>.<account>"). Authorization
+ * tokens are issued for one relying party, http://xboxlive.com; a request for another is refused.
  * Options: --sandboxes (comma-separated sandboxes it opens, default XDKS.1) and --catalog (a JSON
  * array of products in the catalog model's shape, each with the ids it is SellableBy; default the
  * catalog.json beside it). The entitlements that accounts hold are kept in memory.
