@@ -26,7 +26,7 @@ namespace Microsoft.Identity.Client.Extensions.Msal
             this.CacheFilePath = cacheFilePath;
         }
 
-        public string CacheFilePath { get; }
+        internal string CacheFilePath { get; }
     }
 
     public class MsalCacheHelper

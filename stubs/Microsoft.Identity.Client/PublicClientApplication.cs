@@ -107,7 +107,7 @@ namespace Microsoft.Identity.Client
 
             if (string.IsNullOrEmpty(account))
             {
-                throw new MsalUiRequiredException("no_account", "No account was given at the sign-in prompt.");
+                throw new MsalUiRequiredException("No account was given at the sign-in prompt.");
             }
 
             return Task.FromResult(this.cache.SignIn(account));
@@ -130,7 +130,7 @@ namespace Microsoft.Identity.Client
         {
             if (this.loginHint == null || !this.cache.Tokens.TryGetValue(this.loginHint, out string token))
             {
-                throw new MsalUiRequiredException("user_null", "The account is not in the token cache.");
+                throw new MsalUiRequiredException("The account is not in the token cache.");
             }
 
             return Task.FromResult(new AuthenticationResult(token));
@@ -154,12 +154,9 @@ namespace Microsoft.Identity.Client
 
     public class MsalUiRequiredException : Exception
     {
-        public MsalUiRequiredException(string errorCode, string errorMessage)
-            : base(errorMessage)
+        public MsalUiRequiredException(string message)
+            : base(message)
         {
-            this.ErrorCode = errorCode;
         }
-
-        public string ErrorCode { get; }
     }
 }
