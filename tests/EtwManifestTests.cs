@@ -111,8 +111,6 @@ public class EtwManifestTests
         Assert.Contains("EventDataDescCreate(&EventData[1], &Count, sizeof(Count));", header);
         Assert.Contains("EventDataDescCreate(&EventData[3], Blob, (ULONG)sizeof(BYTE)*Blob_len);", header);
         Assert.Contains("return EtxEventWrite(&GameEvents[0], &GameProvider, GameHandle, ARGUMENT_COUNT_Game_Boot, EventData);", header);
-
-        EtwManifest.PlatformTarget = new Target();
         Assert.Throws<DataException>(() => Generate(new EtwManifest(BootManifest("Match Unknown"), "ns", "r.dll", "m.dll", true), (m, f) => m.CodeGenEtw(f)));
     }
 
