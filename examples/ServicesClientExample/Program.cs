@@ -1,7 +1,8 @@
 // Signs in to the services and prints the account's gamertag, xuid and user hash. Given a product
 // id, it then looks up the product's add-ons in the catalog, grants two of them, prints the
 // account's entitlements and the collections entries for the product, revokes one and prints them
-// again.
+// again. When the catalog lists no add-on for the product, it says so and exits 1 before anything
+// is granted or revoked.
 // Usage: dotnet run --project examples/ServicesClientExample -- <sandbox> [email [productId]]
 // With SERVICES_URL set, every request goes to that server (see README).
 using XboxServicesClient;
@@ -23,6 +24,12 @@ if (args.Length < 3)
 
 string productId = args[2];
 var addOns = (await new CatalogClient().QueryCatalogAsync(account, productId)).Products;
+if (addOns.Length == 0)
+{
+    Console.Error.WriteLine($"{productId} has no add-ons in the catalog; nothing is granted or revoked.");
+    return 1;
+}
+
 Console.WriteLine($"\nAdd-ons of {productId}:");
 foreach (var addOn in addOns)
 {
