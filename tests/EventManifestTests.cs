@@ -55,7 +55,7 @@ public class EventManifestTests
         Assert.Equal("2", EtwLevel.NameToValue<EtwLevel>("win:Error", null));
         Assert.Equal("1", EtwOpcode.NameToValue<EtwOpcode>("win:Start", null));
         Assert.Equal("3", EtwTask.NameToValue("Load", new[] { new EtwTask { Name = "Load", Value = "3" } }));
-        Assert.Equal("0x8000000000000", EtwKeyword.NameToValue<EtwKeyword>("win:SQM", null));
+        Assert.Equal("0x2000000000000", EtwKeyword.NameToValue<EtwKeyword>("win:WDIContext", null));
         Assert.Equal("0x4", EtwKeyword.NameToValue("Net", new[] { new EtwKeyword { Name = "Net", Mask = "0x4", Value = "4" } }));
         Assert.Equal("0", EtwKeyword.NameToValue("Unknown", new[] { new EtwKeyword { Name = "Net", Mask = "0x4" } }));
     }

@@ -70,7 +70,7 @@ public class SchemaLibraryTests
     public void QueriesFindLatestVersionsDomainsAndLookups()
     {
         var library = new SchemaLibrary();
-        library.AddSchemas(Document(PartB("SE", "9"), PartB("SE", "10"), PartB("XY", "1", "Media")));
+        library.AddSchemas(Document(PartB("SE", "9"), PartB("SE", "10"), PartB("XY", "1", "Media"), PartB("ZP", "2", "Media"), PartB("ZP", "010", "Media")));
 
         Assert.Equal("10", library.FetchSchemaLatestVersion(SchemaPartEnum.B, "SE").Version);
         Assert.Null(library.FetchSchemaLatestVersion(SchemaPartEnum.B, "ZZ"));
@@ -86,7 +86,8 @@ public class SchemaLibraryTests
         Assert.Equal("9", partB.SafeGetSchemaByIdVersion("SE", "9").Version);
         Assert.Equal("10", partB.SafeGetLatestSchemaById("SE").Version);
         Assert.Null(partB.SafeGetLatestSchemaById("SEName"));
-        Assert.Equal(new[] { "SE-10", "XY-1" }, partB.FetchAllLatestVersions().Select(s => s.UniqueVersionedName).OrderBy(n => n));
+        Assert.Equal("010", library.FetchSchemaLatestVersion(SchemaPartEnum.B, "ZP").Version);
+        Assert.Equal(new[] { "SE-10", "XY-1", "ZP-010" }, partB.FetchAllLatestVersions().Select(s => s.UniqueVersionedName).OrderBy(n => n));
     }
 
     [Fact]
@@ -104,6 +105,7 @@ public class SchemaLibraryTests
         definitions.Serialize(file);
         SchemaDefinitions back = SchemaDefinitions.Deserialize(file);
         Assert.Equal(definitions.SchemaParts, back.SchemaParts);
+        Assert.Equal(definitions.SchemaParts.Select(p => p.GetHashCode()), back.SchemaParts.Select(p => p.GetHashCode()));
 
         var update = new SchemaPart { ShortName = "SEName", Version = "1", Description = "new", Fields = new() { new SchemaField { Name = "Other", FieldType = "UInt8" } } };
         back.AddSchemaByShortNameVersion(update);

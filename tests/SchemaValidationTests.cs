@@ -25,11 +25,11 @@ public class SchemaValidationTests
     public void ValidateSchemasInPathReportsFolderVersionAndSharedFieldErrors()
     {
         string folder = TempFolder();
-        Write(folder, "PartAc/PartAc-5.xml", Document(Part("Part=\"Ac\" Version=\"5\"", "Shared:Int32")));
+        Write(folder, "PartAc/Ac-5.xml", Document(Part("Part=\"Ac\" Version=\"5\"", "Shared:Int32")));
         Write(folder, "PartB/SE-1.xml", Document(Part("Part=\"B\" Abbreviation=\"SE\" Version=\"1\"", "Shared:Int32")));
         Write(folder, "PartB/XY-1.xml", Document(Part("Part=\"B\" Abbreviation=\"XY\" Version=\"1\"", "Shared:Int32", "Own:Int32")));
         Write(folder, "PartB/ZZ-2.xml", Document(Part("Part=\"B\" Abbreviation=\"ZZ\" Version=\"1\"", "Zed:Int32")));
-        Write(folder, "PartC/PartAs-2.xml", Document(Part("Part=\"As\" Version=\"2\"", "App:Int32")));
+        Write(folder, "PartC/As-2.xml", Document(Part("Part=\"As\" Version=\"2\"", "App:Int32")));
         Write(folder, "PartB/QQ-1.xml", Document(Part("Part=\"B\" Abbreviation=\"QQ\" Version=\"1\"", "Fine:Int32")));
 
         var writer = new StringWriter();
@@ -43,8 +43,14 @@ public class SchemaValidationTests
                 "PartB/SE-1.xml: error CSL0000: Field Shared already exists in Part Ac, must use another field name.",
                 "PartB/XY-1.xml: error CSL0000: Field Shared already exists in Part Ac, must use another field name.",
                 "PartB/ZZ-2.xml: error CSL0000: Version should be 2",
-                "PartC/PartAs-2.xml: error CSL0000:  Schema PartC/PartAs-2.xml should be in folder PartAs",
+                "PartC/As-2.xml: error CSL0000:  Schema PartC/As-2.xml should be in folder PartAs",
             },
             errors.OrderBy(e => e, StringComparer.Ordinal));
+
+        string empty = TempFolder();
+        Write(empty, "PartB/SE-1.xml", $"<Instrumentation xmlns=\"{SchemaDefinitions.XmlNamespace}\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:nil=\"true\" />");
+        var emptyValidation = new SchemaValidation(new StringWriter());
+        emptyValidation.ValidateSchemasInPath(empty);
+        Assert.True(emptyValidation.HasErrors);
     }
 }

@@ -29,8 +29,11 @@ namespace Microsoft.Xbox.CommonSchema.Library.Collection
         public VersionSchemaCollection SafeGetVersionSchemaByName(string name)
         {
             // Returns null for a missing name; no exception escapes for an unknown key.
-            VersionSchemaCollection schema;
-            TryGetValue(name, out schema);
+            VersionSchemaCollection schema = null;
+            if (name != null)
+            {
+                TryGetValue(name, out schema);
+            }
             return schema;
         }
 

@@ -65,7 +65,7 @@ namespace Microsoft.Xbox.CommonSchema.Library.Collection
             // Resolves three levels of lookup; a miss at any level returns null rather than
             // throwing.
             NameVersionSchemaCollection nameVersionCollection;
-            if (this.GroupingNameVersionSchemas.TryGetValue(groupingName, out nameVersionCollection))
+            if (groupingName != null && this.GroupingNameVersionSchemas.TryGetValue(groupingName, out nameVersionCollection))
             {
                 VersionSchemaCollection versionCollection = nameVersionCollection.SafeGetVersionSchemaByName(name);
                 return versionCollection != null ? versionCollection.SafeGetSchemaByVersion(version) : null;
@@ -88,7 +88,7 @@ namespace Microsoft.Xbox.CommonSchema.Library.Collection
         public SchemaPart SafeGetLatestSchemaByGroupingName(string groupingName, string name)
         {
             NameVersionSchemaCollection nameVersionCollection;
-            if (this.GroupingNameVersionSchemas.TryGetValue(groupingName, out nameVersionCollection))
+            if (groupingName != null && this.GroupingNameVersionSchemas.TryGetValue(groupingName, out nameVersionCollection))
             {
                 VersionSchemaCollection versionCollection = nameVersionCollection.SafeGetVersionSchemaByName(name);
                 // Picks the highest version using VersionSchemaCollection's numeric-or-ordinal
@@ -114,7 +114,7 @@ namespace Microsoft.Xbox.CommonSchema.Library.Collection
             VersionSchemaCollection versionCollection;
             // IdVersionSchemas is keyed by UniqueName, so the name passed here must be the unique
             // name, not the short name.
-            return this.IdVersionSchemas.TryGetValue(name, out versionCollection) ? versionCollection.SafeGetSchemaByVersion(version) : null;
+            return name != null && this.IdVersionSchemas.TryGetValue(name, out versionCollection) ? versionCollection.SafeGetSchemaByVersion(version) : null;
         }
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace Microsoft.Xbox.CommonSchema.Library.Collection
         public SchemaPart SafeGetLatestSchemaById(string name)
         {
             VersionSchemaCollection versionCollection;
-            return this.IdVersionSchemas.TryGetValue(name, out versionCollection) ? versionCollection.FetchLatestSchema() : null;
+            return name != null && this.IdVersionSchemas.TryGetValue(name, out versionCollection) ? versionCollection.FetchLatestSchema() : null;
         }
 
         /// <summary>
@@ -138,9 +138,8 @@ namespace Microsoft.Xbox.CommonSchema.Library.Collection
         /// <returns></returns>
         public IEnumerable<SchemaPart> FetchAllLatestVersions()
         {
-            // Single matches by ordinal string equality against MaxVersion. When versions are
-            // numeric, MaxVersion is re-rendered through int.ToString, so a stored "01" never
-            // equals "1", and Single throws.
+            // Single matches by ordinal string equality against MaxVersion, which is always one
+            // of the stored versions.
             return
                 from schemas in this.IdVersionSchemas.Values
                 select schemas.Values.Single(s =>s.Version == schemas.MaxVersion);
@@ -180,11 +179,14 @@ namespace Microsoft.Xbox.CommonSchema.Library.Collection
                 throw new ArgumentException("Schema does not contain enough information to be uniquely identified");
             }
 
+            if (string.IsNullOrEmpty(schema.Version))
+            {
+                throw new ArgumentException("Schema Version must not be empty.");
+            }
+
             // First, we add the schema to the Name/Version dictionary.
             var nameLookup = this.IdVersionSchemas.GetOrAdd(schema.UniqueName, new VersionSchemaCollection());
             // An index keyed by UniqueName. A part with the same version replaces the earlier one.
-            // An empty Version throws from the nested Add only after the UniqueName entry already
-            // exists.
             nameLookup.Add(schema);
 
             // Second, add the schema to the Grouping/Version dictionary, if the schema has grouping name.

@@ -27,6 +27,11 @@ namespace Microsoft.Xbox.CommonSchema.Library.Collection
         private string maxVersion;
 
         /// <summary>
+        /// Guards maxVersion, so a maximum computed before an Add is never cached after it.
+        /// </summary>
+        private readonly object maxVersionLock = new object();
+
+        /// <summary>
         /// Gets all schemas that has the same name.
         /// </summary>
         public System.Collections.Generic.IEnumerable<SchemaPart> AllVersions => 
@@ -40,27 +45,29 @@ namespace Microsoft.Xbox.CommonSchema.Library.Collection
         {
             get 
             { 
-                if(this.Count > 0 && this.maxVersion == null)
+                lock (this.maxVersionLock)
                 {
-                    int temp;
-                    // The numeric comparison applies only if every version parses as an int. A
-                    // single non-numeric version switches the whole set to ordinal string order,
-                    // where "10" < "9".
-                    if(this.Values.All((s) => int.TryParse(s.Version, out temp)))
+                    if(this.Count > 0 && this.maxVersion == null)
                     {
-                        // Stored as the canonical int string. For versions "2" and "10", the
-                        // result is "10". A version written as "010" yields "10", which is not a
-                        // key in the dictionary.
-                        this.maxVersion = this.Values.Max((m) => int.Parse(m.Version)).ToString();
+                        int temp;
+                        // The numeric comparison applies only if every version parses as an int. A
+                        // single non-numeric version switches the whole set to ordinal string order,
+                        // where "10" < "9".
+                        if(this.Values.All((s) => int.TryParse(s.Version, out temp)))
+                        {
+                            // Stored as the key of the numerically highest version. For versions "2"
+                            // and "010", the result is "010".
+                            this.maxVersion = this.Values.MaxBy((m) => int.Parse(m.Version)).Version;
+                        }
+                        else
+                        {
+                            // The ordinal string maximum: for "1.2" and "1.10", this yields "1.2".
+                            this.maxVersion = this.Values.Max((m) => m.Version);
+                        }
                     }
-                    else
-                    {
-                        // The ordinal string maximum: for "1.2" and "1.10", this yields "1.2".
-                        this.maxVersion = this.Values.Max((m) => m.Version);
-                    }
-                }
 
-                return this.maxVersion;
+                    return this.maxVersion;
+                }
             }
         }
 
@@ -82,8 +89,6 @@ namespace Microsoft.Xbox.CommonSchema.Library.Collection
                 return this.First().Value;
             }
 
-            // The indexer throws KeyNotFoundException when MaxVersion's numeric form differs from
-            // the stored key, for example "02".
             return this[this.MaxVersion];
         }
 
@@ -96,8 +101,11 @@ namespace Microsoft.Xbox.CommonSchema.Library.Collection
             Justification = "TryGetValue will not throw any exception if the key is null or does not contain any element.")]
         public SchemaPart SafeGetSchemaByVersion(string version)
         {
-            SchemaPart schemaPart;
-            TryGetValue(version, out schemaPart);
+            SchemaPart schemaPart = null;
+            if (version != null)
+            {
+                TryGetValue(version, out schemaPart);
+            }
             return schemaPart;
         }
 
@@ -118,10 +126,13 @@ namespace Microsoft.Xbox.CommonSchema.Library.Collection
                 throw new ArgumentException("Schema Version must not be empty.");
             }
 
-            // Last writer wins for a repeated version. The cache is reset after the write, so a
-            // reader in between may see a stale maximum.
+            // Last writer wins for a repeated version. The cache is reset under the same lock as
+            // MaxVersion, so no maximum computed before the write stays cached after it.
             this.AddOrUpdate(schema.Version, schema, (v, eventSchema) => schema);
-            this.maxVersion = null;
+            lock (this.maxVersionLock)
+            {
+                this.maxVersion = null;
+            }
         }
     }
 }

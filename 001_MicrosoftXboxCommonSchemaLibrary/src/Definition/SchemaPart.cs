@@ -143,9 +143,8 @@ namespace Microsoft.Xbox.CommonSchema.Library.Definition
             {
                 var hashCode = (Abbreviation != null ? Abbreviation.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (Domain != null ? Domain.GetHashCode() : 0);
-                // This hashes the collection instance, not its items, so two equal parts with
-                // separate Fields collections can hash differently.
-                hashCode = (hashCode * 397) ^ (Fields != null ? Fields.GetHashCode() : 0);
+                // Hashes the fields in order, as Equals compares them.
+                hashCode = (hashCode * 397) ^ (Fields != null ? Fields.Aggregate(0, (h, f) => (h * 397) ^ (f != null ? f.GetHashCode() : 0)) : 0);
                 hashCode = (hashCode * 397) ^ (PartName != null ? PartName.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (Provider != null ? Provider.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (ShortName != null ? ShortName.GetHashCode() : 0);

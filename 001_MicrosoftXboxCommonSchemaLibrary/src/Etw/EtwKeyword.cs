@@ -16,7 +16,7 @@ namespace Microsoft.Xbox.CommonSchema.Library.Etw
                 new[]
                     {
                         "win:EventLogClassic", "win:CorrelationHint", "win:AuditSuccess", "win:AuditFailure",
-                        "win:SQM", "win:WDIDiag", "win:WDI:Context", "win:ResponseTime"
+                        "win:SQM", "win:WDIDiag", "win:WDIContext", "win:ResponseTime"
                     });
 
         /// <summary>

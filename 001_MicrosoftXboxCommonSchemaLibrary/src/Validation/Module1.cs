@@ -169,7 +169,7 @@ namespace Microsoft.Xbox.CommonSchema.Library.Validation {
             {
                 if (customMessage == null)
                 {
-                    Error("should not be " + targetObject);
+                    Error("should not be {0}", targetObject);
                 }
                 else
                 {
@@ -190,7 +190,7 @@ namespace Microsoft.Xbox.CommonSchema.Library.Validation {
             {
                 if (customMessage == null)
                 {
-                    Error("should be " + targetObject);
+                    Error("should be {0}", targetObject);
                 }
                 else
                 {
@@ -212,7 +212,7 @@ namespace Microsoft.Xbox.CommonSchema.Library.Validation {
 
             if (!string.IsNullOrEmpty(str)) {
                 if (!AlphaNumericRegex.IsMatch(str)) {
-                    Error("must contain only alphanumeric characters: " + str);
+                    Error("must contain only alphanumeric characters: {0}", str);
                 }
             }
 
@@ -225,7 +225,7 @@ namespace Microsoft.Xbox.CommonSchema.Library.Validation {
 
             if (!string.IsNullOrEmpty(str)) {
                 if (!AlphaNumericUnderscoreRegex.IsMatch(str)) {
-                    Error("must contain only alphanumeric characters or _: " + str);
+                    Error("must contain only alphanumeric characters or _: {0}", str);
                 }
             }
 
@@ -767,11 +767,10 @@ namespace Microsoft.Xbox.CommonSchema.Library.Manifest {
                            (DefaultSettings != null
                                 ? DefaultSettings.GetHashCode()
                                 : 0);
-                // Hashes the Events list by reference, while Equals compares its contents. Two
-                // equal manifests with separate lists can therefore hash differently.
+                // Hashes the events in order, as Equals compares them.
                 hashCode = (hashCode*397) ^
                            (Events != null
-                                ? Events.GetHashCode()
+                                ? Events.Aggregate(0, (h, e) => (h*397) ^ (e != null ? e.GetHashCode() : 0))
                                 : 0);
                 return hashCode;
             }
@@ -928,7 +927,7 @@ namespace Microsoft.Xbox.CommonSchema.Library.Manifest {
                     "win:UInt16",
                     FieldTypeEnum.UInt16,
                     false,
-                    new[] { "xs:unsignedShort", "win:Port", "win:HexInt8" },
+                    new[] { "xs:unsignedShort", "win:Port", "win:HexInt16" },
                     "HexInt",
                     "__in const unsigned short",
                     true,

@@ -229,6 +229,7 @@ namespace Microsoft.Xbox.CommonSchema.Library.Validation
                     if (schemaDefinitions == null)
                     {
                         validationContext.ValidationError("No schema found");
+                        this.HasErrors = true;
                         continue;
                     }
 
@@ -347,13 +348,13 @@ namespace Microsoft.Xbox.CommonSchema.Library.Validation
             {
                 case SchemaPartEnum.Ac:
                     prefix.ValidatorFor(validationContext, "File name prefix")
-                           .ShouldBe("PartAc");
+                           .ShouldBe("Ac");
                     source.ValidatorFor(validationContext)
                            .StartWith("PartAc", "Schema {0} should be in folder PartAc", file);
                     break;
                 case SchemaPartEnum.As:
                     prefix.ValidatorFor(validationContext, "File name prefix")
-                           .ShouldBe("PartAs");
+                           .ShouldBe("As");
                     source.ValidatorFor(validationContext)
                             .StartWith("PartAs", "Schema {0} should be in folder PartAs", file);
                     break;
