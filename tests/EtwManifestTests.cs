@@ -128,6 +128,7 @@ public class EtwManifestTests
             Assert.DoesNotContain("ETX_FIELD_DESCRIPTOR", user);
             Assert.Contains("EVENT_DESCRIPTOR GameEvents[1] =  {\n    { 1, 3, 9, 2, 0, 0, 0x5 }};", user);
             Assert.Contains("#define EventRegisterGame() EventRegister(&GameProvider, NULL, NULL, &GameHandle)", user);
+            Assert.Contains("return EventWrite(GameHandle, &GameEvents[0], ARGUMENT_COUNT_Game_Boot, EventData);", user);
             Assert.Contains("#define EventRegisterGame() EtwRegister(&GameProvider, NULL, NULL, &GameHandle)", kernel);
             Assert.Contains("#define EventUnregisterGame() EtwUnregister(GameHandle)", kernel);
             Assert.Contains("return EtwWrite(GameHandle, &GameEvents[0], NULL, ARGUMENT_COUNT_Game_Boot, EventData);", kernel);

@@ -311,7 +311,7 @@ extern ""C"" {
                         index++;
                     }
 
-                    streamWriter.Write(PlatformTarget.IsKernelMode ? EventAPIFooterKernelMode : EventAPIFooterUserMode, this.myEtxManifest.Provider.Name, etxEvent.Name, i, PlatformTarget.UseBareEtw ? String.Empty : ".EtwDescriptor");
+                    streamWriter.Write(PlatformTarget.IsKernelMode ? EventAPIFooterKernelMode : PlatformTarget.UseBareEtw ? EventAPIFooterBareEtwUserMode : EventAPIFooterUserMode, this.myEtxManifest.Provider.Name, etxEvent.Name, i, PlatformTarget.UseBareEtw ? String.Empty : ".EtwDescriptor");
                 }
 
                 streamWriter.Write(FileFooter);
@@ -1121,6 +1121,12 @@ ULONG
         private const String EventAPIFooterUserMode =
 @"
     return EtxEventWrite(&{0}Events[{2}], &{0}Provider, {0}Handle, ARGUMENT_COUNT_{0}_{1}, EventData);
+}}";
+
+        // User, bare ETW
+        private const String EventAPIFooterBareEtwUserMode =
+@"
+    return EventWrite({0}Handle, &{0}Events[{2}], ARGUMENT_COUNT_{0}_{1}, EventData);
 }}";
 
         // Kernel
