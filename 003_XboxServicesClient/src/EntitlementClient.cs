@@ -87,7 +87,7 @@ namespace XboxServicesClient
                 // An empty body leaves the reason blank; otherwise the body is parsed and only a
                 // top-level FailureReason string is read.
                 if (xe.ResponseBody.Length > 0) {
-                    JsonDocument document = JsonDocument.Parse(xe.ResponseBody);
+                    using JsonDocument document = JsonDocument.Parse(xe.ResponseBody);
                     JsonElement root = document.RootElement;
                     if (root.TryGetProperty(
                             "FailureReason", out JsonElement failureProperty))
@@ -159,7 +159,7 @@ namespace XboxServicesClient
                 string failureReason = "";
                 if (xe.ResponseBody.Length > 0)
                 {
-                    JsonDocument document = JsonDocument.Parse(xe.ResponseBody);
+                    using JsonDocument document = JsonDocument.Parse(xe.ResponseBody);
                     JsonElement root = document.RootElement;
                     if (root.TryGetProperty(
                             "FailureReason", out JsonElement failureProperty))
@@ -212,7 +212,7 @@ namespace XboxServicesClient
                 string failureReason = "";
                 if (xe.ResponseBody.Length > 0)
                 {
-                    JsonDocument document = JsonDocument.Parse(xe.ResponseBody);
+                    using JsonDocument document = JsonDocument.Parse(xe.ResponseBody);
                     JsonElement root = document.RootElement;
                     if (root.TryGetProperty(
                             "FailureReason", out JsonElement failureProperty))

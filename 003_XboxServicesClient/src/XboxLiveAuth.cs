@@ -4,8 +4,9 @@
  * drives the sequence: it passes the MSAL access token to GetXasuToken, passes that response's
  * Token to GetXstsToken, and builds an XboxLiveAccount from the final response. Both exchanges go
  * through SendTokenRequest, which posts JSON over one shared HttpClient and turns every non-200
- * reply into an exception. A static constructor builds the single MSAL client and attaches a token
- * cache stored on disk, so silent sign-in can reuse accounts from earlier runs.
+ * reply into an exception. A static constructor builds the single MSAL client and starts attaching a
+ * token cache stored on disk, which every sign-in awaits, so silent sign-in can reuse accounts from
+ * earlier runs.
  */
 using System;
 using System.Collections.Generic;
@@ -93,6 +94,7 @@ public static class XboxLiveAuth
     /// </summary>
     private static readonly HttpClient _httpClient = new HttpClient();
     private static readonly IPublicClientApplication _app;
+    private static readonly Task _cacheCreated;
 
     private static readonly string[] _scopes = { "Xboxlive.signin", "Xboxlive.offline_access" };
 
@@ -121,14 +123,14 @@ public static class XboxLiveAuth
                                              .WithAuthority(AadAuthorityAudience.PersonalMicrosoftAccount, true)
                                              .WithWindowsEmbeddedBrowserSupport()
                                              .Build();
-        CreateCache();
+        _cacheCreated = CreateCache();
     }
 
     /// <summary>
     /// Persists MSAL's user token cache to a file under the local application data folder, which
-    /// lets AcquireTokenSilent find tokens from earlier runs.
+    /// lets AcquireTokenSilent find tokens from earlier runs. A failure surfaces from each sign-in.
     /// </summary>
-    private static async void CreateCache()
+    private static async Task CreateCache()
     {
         string cachePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                                         "Microsoft", "XboxLive");
@@ -147,6 +149,7 @@ public static class XboxLiveAuth
     {
         AuthenticationResult authResult = null;
         XboxLiveAccount xbla = null;
+        await _cacheCreated;
         if (email == null || email == "")
         {
             try { authResult = await _app.AcquireTokenInteractive(_scopes).ExecuteAsync(); }
