@@ -1,6 +1,6 @@
 /*
  * Stand-in for the Microsoft.CorrelationVector package, which the package registry does not serve.
- * It holds only what 003 calls: a new vector, its Value and Increment.
+ * It holds only what XboxServicesClient calls: a new vector, its Value and Increment.
  */
 using System.Security.Cryptography;
 

@@ -1,6 +1,6 @@
 /*
  * Plain sign-in stand-in for Microsoft.Identity.Client (MSAL), the maker's own sign-in library; it
- * is not that library and talks to no sign-in service. It holds only the members that 003 calls.
+ * is not that library and talks to no sign-in service. It holds only the members that XboxServicesClient calls.
  * Interactive sign-in signs in the login hint's account, or, with no hint, the account typed at a
  * console prompt that stands in for the sign-in page. The access token names the signed-in account
  * ("<random>.<account>"), and each sign-in is kept in the token cache, where AcquireTokenSilent

@@ -1,7 +1,7 @@
 /*
- * Stand-in server for the remote services that 003 calls: the user token and authorization token
+ * Stand-in server for the remote services that XboxServicesClient calls: the user token and authorization token
  * services, the catalog, collections and developer entitlement services. It is not those services:
- * it answers their paths on loopback (SERVICES_URL points 003 at it) and does their work on its own
+ * it answers their paths on loopback (SERVICES_URL points XboxServicesClient at it) and does their work on its own
  * data. The tokens it issues are new random strings that it remembers with their account; the
  * account comes from the sign-in stand-in's access token ("<random>.<account>"). Authorization
  * tokens are issued for one relying party, http://xboxlive.com; a request for another is refused.
