@@ -219,14 +219,6 @@ extern ""C"" {
 //
 ";
 
-            const String FileFooter = @"
-#if defined(__cplusplus)
-};
-#endif
-
-#pragma pack(pop)
-";
-
             using (StreamWriter streamWriter = new StreamWriter(fileName, false))
             {
                 EtwProvider etwProvider = this.Instrumentation.Providers[0];
@@ -270,8 +262,7 @@ extern ""C"" {
                     EtwEvent etwEvent = etwProvider.Events[i];
                     EtxEvent etxEvent = this.myEtxManifest.Events[i];
 
-                    int numberOfArgumentsFromCaller = 0;
-                    numberOfArgumentsFromCaller += etxEvent.FetchNumberOfArgumentsFromCaller();
+                    int numberOfArgumentsFromCaller = etxEvent.FetchNumberOfArgumentsFromCaller();
                     int numberOfArgumentsToEtw = etwEvent.TemplateObject.Datas.Count;
 
                     streamWriter.Write(EventEnabledAPI, etxEvent.Name);
@@ -338,19 +329,18 @@ HRESULT EventUnregister{0}() {{ return S_OK;  }}
             {
                 EtwProvider etwProvider = this.Instrumentation.Providers[0];
 
-                streamWriter.Write(String.Concat(FileHeadersXsapi[(int)version]));
+                streamWriter.Write(FileHeadersXsapi[(int)version]);
 
                 streamWriter.Write(EventRegisterUnregisterXsapiStubs, myEtxManifest.Provider.Name);
 
-                streamWriter.Write(String.Concat(EventDefinitionPrefixesXsapi[(int)version]));
+                streamWriter.Write(EventDefinitionPrefixesXsapi[(int)version]);
                 
                 for (int i = 0; i < this.myEtxManifest.Events.Count; i++)
                 {
                     EtwEvent etwEvent = etwProvider.Events[i];
                     EtxEvent etxEvent = this.myEtxManifest.Events[i];
 
-                    int numberOfArgumentsFromCaller = 0;
-                    numberOfArgumentsFromCaller += etxEvent.FetchNumberOfArgumentsFromCaller();
+                    int numberOfArgumentsFromCaller = etxEvent.FetchNumberOfArgumentsFromCaller();
                     int numberOfArgumentsToEtw = etwEvent.TemplateObject.Datas.Count;
 
                     streamWriter.Write(EventEnabledAPI, etxEvent.Name);
@@ -373,7 +363,7 @@ HRESULT EventUnregister{0}() {{ return S_OK;  }}
                             }
                             else
                             {
-                                measurementBuilder.Append(String.Concat(EventAddMeasurementDelimitersXsapi[(int)version]));
+                                measurementBuilder.Append(EventAddMeasurementDelimitersXsapi[(int)version]);
                             }
 
                             measurementBuilder.AppendFormat(EventAddMeasurementXsapi[(int)version], field.Name, field.GetXsapiParameterReference(version));
@@ -386,7 +376,7 @@ HRESULT EventUnregister{0}() {{ return S_OK;  }}
                             }
                             else
                             {
-                                propertyBuilder.Append(String.Concat(EventAddPropertyDelimitersXsapi[(int)version]));
+                                propertyBuilder.Append(EventAddPropertyDelimitersXsapi[(int)version]);
                             }
 
                             propertyBuilder.AppendFormat(EventAddPropertyXsapi[(int)version], field.Name, field.GetXsapiParameterReference(version));
@@ -395,7 +385,7 @@ HRESULT EventUnregister{0}() {{ return S_OK;  }}
 
                     streamWriter.Write(DeclareAndInitializePropertiesXsapi[(int)version], propertyBuilder.ToString());
                     streamWriter.Write(DeclareAndInitializeMeasurementsXsapi[(int)version], measurementBuilder.ToString());
-                    streamWriter.Write(String.Concat(EventAPIFootersXsapi[(int)version]), etxEvent.Name);
+                    streamWriter.Write(EventAPIFootersXsapi[(int)version], etxEvent.Name);
                 }
 
                 streamWriter.Write(FileFooter);
@@ -478,9 +468,6 @@ EXTERN_C __declspec(selectany) const GUID {2}Provider = {0};
 
                 EtwEvent etwEvent = etwProvider.Events[i];
                 EtxEvent etxEvent = this.myEtxManifest.Events[i];
-
-                //Convert keyword names to values
-                string val = EtwKeyword.NameToValue<EtwKeyword>(etwEvent.Keywords, etwProvider.Keywords);
 
                 //Parse out keyords that are seperated by whitespace and add them together
                 if (etwEvent.Keywords != null)
