@@ -85,7 +85,7 @@ namespace Microsoft.Xbox.CommonSchema.Library.Definition
         /// <inheritdoc />
         public override bool Equals(object obj)
         {
-            if ((object)obj == null)
+            if (obj == null)
             {
                 return false;
             }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Xml.Serialization;
-using ECollections = System.Collections;
 
 namespace Microsoft.Xbox.CommonSchema.Library.Etw
 {

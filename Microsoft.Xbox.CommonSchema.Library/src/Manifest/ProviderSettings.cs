@@ -55,7 +55,7 @@ namespace Microsoft.Xbox.CommonSchema.Library.Manifest
 
         public override bool Equals(object obj)
         {
-            if ((object)obj == null) { return false; }
+            if (obj == null) { return false; }
             if (ReferenceEquals(this, obj)) { return true; }
             // An exact type check, not "is", so a derived type never equals a base
             // ProviderSettings even with identical values.
@@ -65,7 +65,7 @@ namespace Microsoft.Xbox.CommonSchema.Library.Manifest
 
         public bool Equals(ProviderSettings other)
         {
-            if ((object)other == null) { return false; }
+            if (other == null) { return false; }
 
             // Ordinal, case-sensitive comparison: "Normal" and "normal" are different settings.
             return string.Equals(UploadEnabled, other.UploadEnabled) &&

@@ -172,8 +172,8 @@ namespace Microsoft.Xbox.CommonSchema.Library.Validation
                 // becomes a validation error instead of ending the run.
                 try
                 {
-                    FieldType fetchFieldType = field.FetchFieldType();
-                    if (winRtTypeOnly && !fetchFieldType.IsWinRtCompatible)
+                    FieldType fieldType = field.FetchFieldType();
+                    if (winRtTypeOnly && !fieldType.IsWinRtCompatible)
                     {
                         validationContext.ValidationError(
                             "Field type {0} for field {1} must be compatible with WinRT types", 
@@ -270,10 +270,10 @@ namespace Microsoft.Xbox.CommonSchema.Library.Validation
             ICollection<string> partAsFields, 
             Dictionary<string, List<ValidationContext>> partBFields)
         {
-            foreach (var partBFieldKepPair in partBFields)
+            foreach (var partBFieldKeyPair in partBFields)
             {
-                var partBFieldName = partBFieldKepPair.Key;
-                var validationContexts = partBFieldKepPair.Value;
+                var partBFieldName = partBFieldKeyPair.Key;
+                var validationContexts = partBFieldKeyPair.Value;
                 if (partAcFields.Contains(partBFieldName))
                 {
                     validationContexts.ForEach(v => v.ValidationError("Field {0} already exists in Part Ac, must use another field name.", partBFieldName));
