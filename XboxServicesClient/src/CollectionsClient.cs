@@ -11,7 +11,6 @@ using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 
 using Microsoft.CorrelationVector;
-using Microsoft.Identity.Client;
 using XboxServicesClient.Models.Store;
 
 namespace XboxServicesClient;

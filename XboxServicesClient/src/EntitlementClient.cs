@@ -11,7 +11,6 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 using XboxServicesClient.Models.Entitlements;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace XboxServicesClient
 {
@@ -78,8 +77,7 @@ namespace XboxServicesClient
                 };
                 var cv = new CorrelationVector();
                 msg.Headers.Add("ms-cv", cv.Value);
-                EntitlementData result = await SendAndDeserializeRequestAsync<EntitlementData>(xbla, msg, obj);
-                return result;
+                return await SendAndDeserializeRequestAsync<EntitlementData>(xbla, msg, obj);
             }
             catch (XboxLiveException xe)
             {
